@@ -6,6 +6,8 @@ using UnityEngine.UI;
 
 public class RosTest1 : MonoBehaviour {
 
+    public string ip = "192.168.1.38";
+
     private ROSBridgeWebSocketConnection ros = null;
 
     private ROSBridgeSubscriber odomSubscriber = null;
@@ -25,7 +27,7 @@ public class RosTest1 : MonoBehaviour {
 
     private void Connect()
     {
-        this.ros = new ROSBridgeWebSocketConnection("ws://192.168.1.38", 9090);
+        this.ros = new ROSBridgeWebSocketConnection("ws://" + ip, 9090);
         this.ros.AddPublisher(typeof(TeleopPublisher));
         this.ros.Connect();
     }

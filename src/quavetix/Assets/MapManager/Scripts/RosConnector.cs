@@ -18,7 +18,7 @@ public class RosConnector : MonoBehaviour
 
     ROSBridgeWebSocketConnection conn = null;
 
-    public Map2D map2d;
+    public MapSubscriber map2d;
     public Transform robot, target;
     public LineRenderer navPath;
     public Frame[] frames;
@@ -95,9 +95,8 @@ public class RosConnector : MonoBehaviour
         conn = new ROSBridgeWebSocketConnection("ws://" + ip, port);
 
         conn.AddSubscriber(typeof(MapSuscribler));
-        conn.AddSubscriber(typeof(NavPathSubscriber));
+        FindObjectOfType<BaseLaunch>().SetConnection(conn);
         conn.AddSubscriber(typeof(TransformsSubscriber));
-        conn.AddPublisher(typeof(NavGoalPublisher));
 
 
         conn.onConnnect += OnConnect;

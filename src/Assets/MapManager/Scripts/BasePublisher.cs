@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class BasePublisher : MonoBehaviour
+{
+    public string topic;
+    public string messageType;
+}
