@@ -136,24 +136,35 @@ public class JobTests : IDisposable
     {
         Build("nav");
         MapSubscriber map = Find<MapSubscriber>("Map");
-        Func<string, JSONNode> grid = data => JSONNode.Parse("{\"op\":\"publish\",\"topic\":\"map\",\"msg\":{\"info\":{\"width\":2,\"height\":2,"
+        Func<int, string, JSONNode> grid = (width, data) => JSONNode.Parse("{\"op\":\"publish\",\"topic\":\"map\",\"msg\":{\"info\":{\"width\":" + width + ",\"height\":2,"
             + "\"resolution\":0.5,\"origin\":{\"position\":{\"x\":1,\"y\":2}}},\"data\":" + data + "}}");
         Camera.main.transform.position = new Vector3(5, 5, -10);
-        map.OnPacket(grid("[-1,0,100]"));
+        map.OnPacket(grid(2, "[-1,0,100]"));
         Scene.Step();
         Assert.Null(Find<SpriteRenderer>("Map").sprite);
-        map.OnPacket(grid("[-1,0,100,5]"));
+        map.OnPacket(grid(2, "[-1,0,100,5]"));
         Scene.Step();
         Assert.Equal(new[] { map.unknowColor, map.walkableColor, map.obstacleColor, map.obstacleColor }, Find<SpriteRenderer>("Map").sprite.texture.pixels);
         Assert.Equal("地图已收到", Text("MessageBox"));
         Assert.Equal(new Vector3(0, 0, -10), Camera.main.transform.position);
+        Sprite first = Find<SpriteRenderer>("Map").sprite;
         Find<Text>("MessageBox").text = "";
-        map.OnPacket(grid("[0,0,0,0]"));
+        map.OnPacket(grid(2, "[0,0,0,0]"));
         Scene.Step();
         Assert.Equal("", Text("MessageBox"));
+        // the same size keeps its texture; another size frees it for a new one
+        Assert.Same(first, Find<SpriteRenderer>("Map").sprite);
+        map.OnPacket(grid(1, "[100,0]"));
+        Scene.Step();
+        Assert.False(first);
+        Assert.False(first.texture);
+        Assert.Equal(new[] { map.obstacleColor, map.walkableColor }, Find<SpriteRenderer>("Map").sprite.texture.pixels);
         map.OnReset();
         Assert.All((Color32[])typeof(MapSubscriber).GetField("colorsOnMap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(map),
             c => Assert.Equal(map.unknowColor, c));
+        map.OnPacket(grid(1, "[0,0]"));
+        Scene.Step();
+        Assert.Equal("地图已收到", Text("MessageBox"));
     }
 
     [Fact]

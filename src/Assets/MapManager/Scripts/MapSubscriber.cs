@@ -105,9 +105,9 @@ public class MapSubscriber : BaseSubscriber
             return;
         }
         bool lastInitilized = mapInitilized;
-        if (lastmapWidth < map.width || lastmapheight < map.height)
+        if (!mapInitilized || lastmapWidth != map.width || lastmapheight != map.height)
         {
-            //map size changed -> re-initialize lastmap
+            //first map or map size changed -> re-initialize lastmap
             InitializeMap(map);
         }
         UpdateMap(map);
@@ -125,7 +125,15 @@ public class MapSubscriber : BaseSubscriber
     private void InitializeMap(OccupancyGrid map)
     {
         mapInitilized = true;
+        lastmapWidth = map.width;
+        lastmapheight = map.height;
         colorsOnMap = new Color32[map.width * map.height];
+        if (mapTexture != null)
+        {
+            // free the texture and sprite of the last map
+            Destroy(GetComponent<SpriteRenderer>().sprite);
+            Destroy(mapTexture);
+        }
         mapTexture = new Texture2D(map.width, map.height);
         Sprite sprite = Sprite.Create(mapTexture, new Rect(0, 0, map.width, map.height), new Vector2(0, 0), 1.0f / map.resolution);
         GetComponent<SpriteRenderer>().sprite = sprite;
