@@ -40,7 +40,7 @@ public class MapDisplayer : MonoBehaviour
             {
                 for (int j = 0; j < mapSize; j++)
                 {
-                    int value = mapData[199 - i, j];
+                    int value = mapData[mapSize - 1 - i, j];
 
                     if (value == 100)
                         texture.SetPixel(i, j, Color.black);
