@@ -16,8 +16,7 @@ public class OdomSubscribler : ROSBridgeSubscriber
 
     public new static ROSBridgeMsg ParseMessage(JSONNode msg)
     {
-        TwistMsg cmdmsg = new TwistMsg(msg);
-        return cmdmsg;
+        return new TwistMsg(msg);
     }
 
     public new static void CallBack(ROSBridgeMsg msg)

@@ -37,8 +37,8 @@ public class RosTest1 : MonoBehaviour {
 
         Vector2 axis = new Vector2(CnInputManager.GetAxis("Horizontal"),CnInputManager.GetAxis("Vertical"));
 
-        double speed = (float)axis.y * maxLinearSpeed.value;
-        double rotate = (float)-axis.x * maxAngularSpeed.value;
+        double speed = axis.y * maxLinearSpeed.value;
+        double rotate = -axis.x * maxAngularSpeed.value;
 
         TwistMsg msg = 
             new TwistMsg(

@@ -16,8 +16,7 @@ public class MapSuscribler : ROSBridgeSubscriber
 
     public static new ROSBridgeMsg ParseMessage(JSONNode msg)
     {
-        OccupancyGrid seNode = new OccupancyGrid(msg);
-        return seNode;
+        return new OccupancyGrid(msg);
     }
 
     public static new void CallBack(ROSBridgeMsg msg)

@@ -45,8 +45,7 @@ public class NavPathSubscriber : BaseSubscriber
 
     public override ROSBridgeMsg Parse(JSONNode msg)
     {
-        PathMsg pathMsg = new PathMsg(msg["msg"]);
-        return pathMsg;
+        return new PathMsg(msg["msg"]);
     }
 
     public override void OnMessage()

@@ -18,8 +18,7 @@ public class RobotPoseSubscribiler2 : ROSBridgeSubscriber
 
     public static new ROSBridgeMsg ParseMessage(JSONNode msg)
     {
-        PoseStampedMsg seNode = new PoseStampedMsg(msg);
-        return seNode;
+        return new PoseStampedMsg(msg);
     }
 
     public static new void CallBack(ROSBridgeMsg msg)

@@ -22,8 +22,7 @@ public class RobotposeSubscriber : BaseSubscriber
     }
     public override ROSBridgeMsg Parse(JSONNode msg)
     {
-        PoseStampedMsg robotposeMsg = new PoseStampedMsg(msg["msg"]);
-        return robotposeMsg;
+        return new PoseStampedMsg(msg["msg"]);
     }
     public override void OnMessage()
     {

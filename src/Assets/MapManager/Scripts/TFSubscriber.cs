@@ -30,8 +30,7 @@ public class TFSubscriber : BaseSubscriber
 
     public override ROSBridgeMsg Parse(JSONNode msg)
     {
-        TransformsMsg transformMsg = new TransformsMsg(msg["msg"]);
-        return transformMsg;
+        return new TransformsMsg(msg["msg"]);
     }
 
     public override void OnMessage()
@@ -54,10 +53,8 @@ public class TFSubscriber : BaseSubscriber
             Transform child = frameTransforms[t.childFrameId] as Transform;
             if (parent != null && child != null)
             {
-                Vector3 newpos = parent.TransformPoint(t.translation.ToVector3());
-                Quaternion newrot = parent.rotation * t.rotation.ToQuaternion();
-                child.position = newpos;
-                child.rotation = newrot;
+                child.position = parent.TransformPoint(t.translation.ToVector3());
+                child.rotation = parent.rotation * t.rotation.ToQuaternion();
             }
         }
     }
