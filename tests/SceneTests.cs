@@ -14,16 +14,16 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test builds a scene as the example does, types its commands and steps its frames, beside the robot stand-in.
-public class JobTests : IDisposable
+public class SceneTests : IDisposable
 {
     readonly StringWriter log = new StringWriter();
 
-    static JobTests()
+    static SceneTests()
     {
         Robot.Start("127.0.0.1:20591");
     }
 
-    public JobTests()
+    public SceneTests()
     {
         Console.SetOut(TextWriter.Synchronized(log));
     }
