@@ -116,7 +116,7 @@ public class Robot : WebSocketBehavior
     static void Publish(string topic, object msg)
     {
         string packet = JsonConvert.SerializeObject(new { op = "publish", topic, msg });
-        foreach (Robot client in clients.Where(c => c.topics.Contains(topic)))
+        foreach (Robot client in clients.Where(c => c.State == WebSocketState.Open && c.topics.Contains(topic)))
         {
             client.Send(packet);
         }
